@@ -141,7 +141,7 @@ namespace Alphaleonis.Win32.Vss
 
         public IVssAsync PrepareForBackup()
         {
-            Require(snapshotSet.HasValue, "PrepareForBackup", "StartSnapshotSet");
+            Require(initialized, "PrepareForBackup", "InitializeForBackup");
             prepared = true;
             return new VssAsync();
         }
