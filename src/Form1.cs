@@ -160,9 +160,10 @@ namespace garrazo
             if (oMyfenvomexvss.LogPath == null | !System.IO.Directory.Exists(oMyfenvomexvss.LogPath.ToString()))
             {
                 WriteScreen("oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath.ToString());
-                // From this point on, error markers are written into the log folder given by the
-                // caller rather than into the working directory.
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath.ToString());
+                // The log folder is not usable, so this marker still goes to the working directory.
+                // From the next check on, error markers are written into the log folder given by
+                // the caller.
+                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath.ToString());
                 Environment.Exit(0);
             }
             oMyfenvomexvss.Dest_Dir = args[3].Trim();
@@ -218,11 +219,12 @@ namespace garrazo
                         }
                         catch (Exception ex)
                         {
-                            // If setup throws, the critical marker is written here but execution
-                            // continues to the block below, which replaces the marker file.
+                            // If setup throws, the critical marker is written here and the run
+                            // ends, so the marker is not replaced by a result line.
                             System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
                             oMyfenvomexvss.WriteLog("ERROR MAIN0: " + ex.Message);
                             oMyfenvomexvss.WriteLog(ex.StackTrace);
+                            Environment.Exit(0);
                         }
 
                         // The result file is deleted and rewritten as "sessionid|shadowpath". When

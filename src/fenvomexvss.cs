@@ -275,6 +275,7 @@ namespace garrazo
                     }
                     // A fresh backup-components object is used for creation. The one used for
                     // cleanup was initialised with a different context.
+                    oVSS?.Dispose();
                     oVSSImpl = null;
                     oVSS = null;
                     WriteLog("Trying to create LoadImplementation.");
@@ -340,7 +341,7 @@ namespace garrazo
                 {
                     WriteLog("ERROR: " + ex.Message);
                     WriteLog(ex.StackTrace);
-                    oVSS.Dispose();
+                    oVSS?.Dispose();
                     return false;
                 }
                 // bVSS_Setup gates ShadowVolumePath and ShadowCopyFile. It becomes true only after
@@ -380,7 +381,8 @@ namespace garrazo
                 {
                     string sA = sVSSDeviceObject.Trim();
                     string sB = sOutputFile.Trim();
-                    CopyFileEx(ref sA, ref sB, m_oCPR, 0, 0, 0);
+                    if (CopyFileEx(ref sA, ref sB, m_oCPR, 0, 0, 0) == 0)
+                        throw new Win32Exception();
                     if (System.IO.File.Exists(sOutputFile.Trim()))
                     {
                         System.IO.FileAttributes oFileAttributes;
@@ -389,7 +391,7 @@ namespace garrazo
                         {
                             // Subtracting the flag equals clearing it, because the flag was just
                             // tested as set.
-                            System.IO.File.SetAttributes(sOutputFile.Trim(), (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.ReadOnly));
+                            System.IO.File.SetAttributes(sOutputFile.Trim(), oFileAttributes = (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.ReadOnly));
                         }
                         // A copy of a hidden or system file is not kept. Its attributes are
                         // relaxed and then the copy is deleted.
@@ -397,11 +399,11 @@ namespace garrazo
                         {
                             if ((oFileAttributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden)
                             {
-                                System.IO.File.SetAttributes(sOutputFile.Trim(), (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.Hidden));
+                                System.IO.File.SetAttributes(sOutputFile.Trim(), oFileAttributes = (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.Hidden));
                             }
                             if ((oFileAttributes & System.IO.FileAttributes.System) == System.IO.FileAttributes.System)
                             {
-                                System.IO.File.SetAttributes(sOutputFile.Trim(), (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.System));
+                                System.IO.File.SetAttributes(sOutputFile.Trim(), oFileAttributes = (System.IO.FileAttributes)((int)oFileAttributes - (int)System.IO.FileAttributes.System));
                             }
                             if (System.IO.File.Exists(sOutputFile.Trim()))
                             {
@@ -534,7 +536,7 @@ namespace garrazo
                 {
                     WriteLog("ERROR: " + ex.Message);
                     WriteLog(ex.StackTrace);
-                    oVSS.Dispose();
+                    oVSS?.Dispose();
 
                     // Resets all per-run state so the instance holds no snapshot references after
                     // a failure.
@@ -549,7 +551,7 @@ namespace garrazo
                 }
                 finally
                 {
-                    ((IDisposable)oVSS).Dispose();
+                    ((IDisposable)oVSS)?.Dispose();
                 }
                 Environment.Exit(0);
                 return functionReturnValue;

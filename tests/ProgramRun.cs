@@ -41,6 +41,7 @@ namespace garrazo.Tests
             using (var process = Process.Start(info))
             {
                 Assert.True(process.WaitForExit(60000), "the program did not end by itself");
+                Assert.Equal(0, process.ExitCode);
             }
         }
 

@@ -61,6 +61,10 @@ namespace garrazo.Tests
                 run.Start(Delete);
                 Assert.Contains("ERROR: VSS_E_OBJECT_NOT_FOUND: snapshot set " + set, NewLogLines(run, ref seen));
                 Assert.Null(RecordedSet(run));
+
+                File.WriteAllText(Path.Combine(run.Log, "vss_snapshotset.txt"), "not a set id");
+                run.Start(Delete);
+                Assert.Contains("ERROR: ", NewLogLines(run, ref seen));
             }
         }
 
