@@ -173,11 +173,11 @@ namespace garrazo
                 System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Dest_Dir not valid: " + oMyfenvomexvss.Dest_Dir.ToString());
                 Environment.Exit(0);
             }
-            oMyfenvomexvss.Sourcet_Dir = args[4].Trim();
-            if (oMyfenvomexvss.Sourcet_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Sourcet_Dir.ToString()))
+            oMyfenvomexvss.Source_Dir = args[4].Trim();
+            if (oMyfenvomexvss.Source_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Source_Dir.ToString()))
             {
-                WriteScreen("oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Sourcet_Dir.ToString());
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Sourcet_Dir.ToString());
+                WriteScreen("oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir.ToString());
+                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir.ToString());
                 Environment.Exit(0);
             }
             // Only the exact text "True" turns on diagnostic logging. Any other value turns it

@@ -33,7 +33,7 @@ namespace garrazo
             public fenvomexvss()
             {
                 sLogPath = "";
-                sSourcet_Dir = "";
+                sSource_Dir = "";
                 sDest_Dir = "";
                 nPubTotalBytesTransferred = 0;
                 nPubTotalFileSize = 0;
@@ -68,15 +68,15 @@ namespace garrazo
                     sLogPath = value;
                 }
             }
-            public string Sourcet_Dir
+            public string Source_Dir
             {
                 get
                 {
-                    return sSourcet_Dir;
+                    return sSource_Dir;
                 }
                 set
                 {
-                    sSourcet_Dir = value;
+                    sSource_Dir = value;
                 }
             }
             public string Dest_Dir
@@ -146,7 +146,7 @@ namespace garrazo
                 }
             }
             public string sLogPath;
-            public string sSourcet_Dir;
+            public string sSource_Dir;
             public string sDest_Dir;
             public long nPubTotalBytesTransferred;
             public long nPubTotalFileSize;
@@ -189,9 +189,9 @@ namespace garrazo
                     WriteLog("sLogPath: " + sLogPath);
                     return false;
                 }
-                if (Strings.Trim(sSourcet_Dir) == null | Strings.Trim(FileSystem.Dir(sSourcet_Dir, FileAttribute.Directory)) == "")
+                if (Strings.Trim(sSource_Dir) == null | Strings.Trim(FileSystem.Dir(sSource_Dir, FileAttribute.Directory)) == "")
                 {
-                    WriteLog("sSourcet_Dir: " + sSourcet_Dir);
+                    WriteLog("sSourcet_Dir: " + sSource_Dir);
                     return false;
                 }
                 if (Strings.Trim(sDest_Dir) == null | Strings.Trim(FileSystem.Dir(sDest_Dir, FileAttribute.Directory)) == "")
@@ -203,7 +203,7 @@ namespace garrazo
                 WriteLog("Trying to create CopyProgressRoutine_Delegate.");
                 m_oCPR = CopyProgressRoutine;
                 WriteLog("Trying to create oFI.");
-                System.IO.FileInfo oFI = new System.IO.FileInfo(sSourcet_Dir.Trim().Substring(0, 2));
+                System.IO.FileInfo oFI = new System.IO.FileInfo(sSource_Dir.Trim().Substring(0, 2));
                 WriteLog("Setting oVSS to Nothing.");
                 oVSS = null;
                 try
@@ -318,7 +318,7 @@ namespace garrazo
                     System.IO.File.AppendAllText(ADDBS(sLogPath) + "vss_snapshotset.txt", gSnapshotSet.ToString() + "\r\n");
                     // The volume root is the first three characters of the source path, for
                     // example "c:\data" gives "C:\". A drive-letter path is required.
-                    sVolume = Strings.Trim(sSourcet_Dir).Substring(0, 3).ToUpper();
+                    sVolume = Strings.Trim(sSource_Dir).Substring(0, 3).ToUpper();
                     WriteLog("Adding Volume [" + sVolume + "] to the Snapshot Set.");
                     gSnapshot = oVSS.AddToSnapshotSet(sVolume, Guid.Empty);
                     WriteLog("Got Snapshot. " + gSnapshot.ToString());
@@ -362,7 +362,7 @@ namespace garrazo
                     return false;
                 }
                 // sFileName is taken as relative to the source folder.
-                sFileName = ADDBS(sSourcet_Dir) + sFileName;
+                sFileName = ADDBS(sSource_Dir) + sFileName;
                 if (System.IO.File.Exists(sFileName) == false)
                 {
                     WriteLog("File does not exist. " + sFileName);
@@ -444,7 +444,7 @@ namespace garrazo
                     // example, "\\?\GLOBALROOT\Device\HarddiskVolumeShadowCopy3\" plus "Data\"
                     // becomes "\Device\HarddiskVolumeShadowCopy3\Data" once the prefix before
                     // \DEVICE and the trailing backslash are removed.
-                    sReturn = ADDBS(oProperties.SnapshotDeviceObject) + sSourcet_Dir.Substring(3);
+                    sReturn = ADDBS(oProperties.SnapshotDeviceObject) + sSource_Dir.Substring(3);
                     sReturn = sReturn.Trim();
                     nSlashPosit = 0;
                     // The cut happens only when \DEVICE is found past index 0. A path that already
