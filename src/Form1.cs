@@ -77,7 +77,7 @@ namespace garrazo
             string argString = "";
             // The count includes this process, so more than one match means another instance with
             // the same executable name is running.
-            if (Process.GetProcessesByName(sProcessName.ToString()).Length > 1)
+            if (Process.GetProcessesByName(sProcessName).Length > 1)
             {
                 WriteScreen("Fenvomex VSS EXE: Already Running");
                 // Before the log folder has been validated, error markers go to fenvomexvsscmp.txt
@@ -85,7 +85,7 @@ namespace garrazo
                 System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** Fenvomex VSS EXE: Already Running");
                 Environment.Exit(0);
             }
-            if (Interaction.Command().ToString().Length==0)
+            if (Interaction.Command().Length==0)
             {
                 WriteScreen("NO COMMAND LINE ARGS: ?");
                 System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** NO COMMAND LINE ARGS: ?");
@@ -99,7 +99,7 @@ namespace garrazo
                 Environment.Exit(0);
             }
             argString = "";
-            argString = Interaction.Command().ToString().Trim();
+            argString = Interaction.Command().Trim();
             // All double quotes are removed, and a quote followed by a space is removed together
             // with that space. Quoted paths therefore reach the split without their quotes.
             argString = argString.Replace("\" ", "");
@@ -136,8 +136,8 @@ namespace garrazo
             WriteScreen("Starting Fenvomex VSS [64]. ");
             if (args.Length < 8 | argString.Length <= 0)
             {
-                WriteScreen("Args invalid or not valid: " + argString.ToString());
-                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** Args invalid or not valid: " + argString.ToString());
+                WriteScreen("Args invalid or not valid: " + argString);
+                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** Args invalid or not valid: " + argString);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.sVSS_Action = args[0].Trim();
@@ -145,39 +145,39 @@ namespace garrazo
             // Anything else ends the run.
             if (oMyfenvomexvss.sVSS_Action != "1" & oMyfenvomexvss.sVSS_Action != "2")
             {
-                WriteScreen("oMyfenvomexvss.sVSS_Action not valid: " + oMyfenvomexvss.sVSS_Action.ToString());
-                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.sVSS_Action not valid: " + oMyfenvomexvss.sVSS_Action.ToString());
+                WriteScreen("oMyfenvomexvss.sVSS_Action not valid: " + oMyfenvomexvss.sVSS_Action);
+                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.sVSS_Action not valid: " + oMyfenvomexvss.sVSS_Action);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.FenvomexVSSKey = args[1].Trim();
             if (oMyfenvomexvss.FenvomexVSSKey != "VSS_KEY_PLACEHOLDER")
             {
-                WriteScreen("oMyfenvomexvss.FenvomexVSSKey not valid: " + oMyfenvomexvss.FenvomexVSSKey.ToString());
-                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.FenvomexVSSKey not valid: " + oMyfenvomexvss.FenvomexVSSKey.ToString());
+                WriteScreen("oMyfenvomexvss.FenvomexVSSKey not valid: " + oMyfenvomexvss.FenvomexVSSKey);
+                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.FenvomexVSSKey not valid: " + oMyfenvomexvss.FenvomexVSSKey);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.LogPath = args[2].Trim();
-            if (oMyfenvomexvss.LogPath == null | !System.IO.Directory.Exists(oMyfenvomexvss.LogPath.ToString()))
+            if (oMyfenvomexvss.LogPath == null | !System.IO.Directory.Exists(oMyfenvomexvss.LogPath))
             {
-                WriteScreen("oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath.ToString());
+                WriteScreen("oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath);
                 // The log folder is not usable, so this marker still goes to the working directory.
                 // From the next check on, error markers are written into the log folder given by
                 // the caller.
-                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath.ToString());
+                System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.LogPath not valid: " + oMyfenvomexvss.LogPath);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.Dest_Dir = args[3].Trim();
-            if (oMyfenvomexvss.Dest_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Dest_Dir.ToString()))
+            if (oMyfenvomexvss.Dest_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Dest_Dir))
             {
-                WriteScreen("oMyfenvomexvss.Dest_Dir not valid: " + oMyfenvomexvss.Dest_Dir.ToString());
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Dest_Dir not valid: " + oMyfenvomexvss.Dest_Dir.ToString());
+                WriteScreen("oMyfenvomexvss.Dest_Dir not valid: " + oMyfenvomexvss.Dest_Dir);
+                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Dest_Dir not valid: " + oMyfenvomexvss.Dest_Dir);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.Source_Dir = args[4].Trim();
-            if (oMyfenvomexvss.Source_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Source_Dir.ToString()))
+            if (oMyfenvomexvss.Source_Dir == null | !System.IO.Directory.Exists(oMyfenvomexvss.Source_Dir))
             {
-                WriteScreen("oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir.ToString());
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir.ToString());
+                WriteScreen("oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir);
+                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.Sourcet_Dir not valid: " + oMyfenvomexvss.Source_Dir);
                 Environment.Exit(0);
             }
             // Only the exact text "True" turns on diagnostic logging. Any other value turns it
@@ -192,8 +192,8 @@ namespace garrazo
             }
             if (oMyfenvomexvss.DiagnosticLog != false.ToString() & oMyfenvomexvss.DiagnosticLog != true.ToString())
             {
-                WriteScreen("oMyfenvomexvss.DiagnosticLog not valid: " + oMyfenvomexvss.DiagnosticLog.ToString());
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.DiagnosticLog not valid: " + oMyfenvomexvss.DiagnosticLog.ToString());
+                WriteScreen("oMyfenvomexvss.DiagnosticLog not valid: " + oMyfenvomexvss.DiagnosticLog);
+                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** oMyfenvomexvss.DiagnosticLog not valid: " + oMyfenvomexvss.DiagnosticLog);
                 Environment.Exit(0);
             }
             oMyfenvomexvss.MySessionID = args[6].Trim();
@@ -202,7 +202,7 @@ namespace garrazo
             if (oMyfenvomexvss.MySessionID == null | oMyfenvomexvss.MySessionID.Length == 0)
             {
                 oMyfenvomexvss.WriteLog("Empty [oMyfenvomexvss.MySessionID]: " + oMyfenvomexvss.MySessionID);
-                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** Empty [oMyfenvomexvss.MySessionID]: " + oMyfenvomexvss.MySessionID);
+                System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** Empty [oMyfenvomexvss.MySessionID]: " + oMyfenvomexvss.MySessionID);
                 Environment.Exit(0);
             }
             switch (oMyfenvomexvss.sVSS_Action ?? "")
@@ -221,7 +221,7 @@ namespace garrazo
                         {
                             // If setup throws, the critical marker is written here and the run
                             // ends, so the marker is not replaced by a result line.
-                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
+                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
                             oMyfenvomexvss.WriteLog("ERROR MAIN0: " + ex.Message);
                             oMyfenvomexvss.WriteLog(ex.StackTrace);
                             Environment.Exit(0);
@@ -231,11 +231,11 @@ namespace garrazo
                         // ShadowVolumePath fails it returns an empty string, giving "sessionid|".
                         try
                         {
-                            if (System.IO.File.Exists(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt"))
+                            if (System.IO.File.Exists(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt"))
                             {
                                 try
                                 {
-                                    System.IO.File.Delete(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt");
+                                    System.IO.File.Delete(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt");
                                 }
                                 catch (Exception ex)
                                 {
@@ -243,11 +243,11 @@ namespace garrazo
                                     oMyfenvomexvss.WriteLog(ex.StackTrace);
                                 }
                             }
-                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", oMyfenvomexvss.MySessionID.ToString().Trim() + "|" + oMyfenvomexvss.ShadowVolumePath().ToString().Trim());
+                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", oMyfenvomexvss.MySessionID.Trim() + "|" + oMyfenvomexvss.ShadowVolumePath().Trim());
                         }
                         catch (Exception ex)
                         {
-                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
+                            System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
                             oMyfenvomexvss.WriteLog("ERROR: " + ex.Message);
                             oMyfenvomexvss.WriteLog(ex.StackTrace);
                         }
@@ -265,7 +265,7 @@ namespace garrazo
 
                 default:
                     {
-                        System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath.ToString()) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
+                        System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR***");
                         break;
                     }
             }
@@ -281,7 +281,7 @@ namespace garrazo
         {
             bool functionReturnValue = false;
             My.MyProject.Forms.Form1.RichTextBox1.Text = DateAndTime.Now + ": " + sLogEntry + "\r\n" + My.MyProject.Forms.Form1.RichTextBox1.Text;
-            My.MyProject.Forms.Form1.Text = "Fenvomex VSS: " + sLogEntry.ToString();
+            My.MyProject.Forms.Form1.Text = "Fenvomex VSS: " + sLogEntry;
             My.MyProject.Forms.Form1.RichTextBox1.Refresh();
             My.MyProject.Forms.Form1.Refresh();
             return functionReturnValue;

@@ -329,7 +329,7 @@ namespace garrazo
                         async.Wait();
                     }
 
-                    WriteLog(oVSS.SaveAsXml().ToString());
+                    WriteLog(oVSS.SaveAsXml());
                     WriteLog("Tell VSS to create the actual Volume Shadow Copy.");
                     using (var async = oVSS.DoSnapshotSet())
                     {
@@ -551,7 +551,7 @@ namespace garrazo
                 }
                 finally
                 {
-                    ((IDisposable)oVSS)?.Dispose();
+                    oVSS?.Dispose();
                 }
                 Environment.Exit(0);
                 return functionReturnValue;
