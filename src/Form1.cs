@@ -98,7 +98,6 @@ namespace garrazo
                 System.IO.File.WriteAllText("fenvomexvsscmp.txt", "***CRITICAL ERROR*** NO COMMAND LINE ARGS: ?");
                 Environment.Exit(0);
             }
-            argString = "";
             argString = Interaction.Command().Trim();
             // All double quotes are removed, and a quote followed by a space is removed together
             // with that space. Quoted paths therefore reach the split without their quotes.
@@ -113,11 +112,9 @@ namespace garrazo
                 sc = new System.ServiceProcess.ServiceController("SwPrv");
                 if (sc.Status == System.ServiceProcess.ServiceControllerStatus.Stopped)
                     sc.Start();
-                sc = null;
                 sc = new System.ServiceProcess.ServiceController("VSS");
                 if (sc.Status == System.ServiceProcess.ServiceControllerStatus.Stopped)
                     sc.Start();
-                sc = null;
             }
             catch (Exception ex)
             {
@@ -205,7 +202,7 @@ namespace garrazo
                 System.IO.File.WriteAllText(oMyfenvomexvss.ADDBS(oMyfenvomexvss.LogPath) + "fenvomexvsscmp.txt", "***CRITICAL ERROR*** Empty [oMyfenvomexvss.MySessionID]: " + oMyfenvomexvss.MySessionID);
                 Environment.Exit(0);
             }
-            switch (oMyfenvomexvss.sVSS_Action ?? "")
+            switch (oMyfenvomexvss.sVSS_Action)
             {
                 case "1":
                     {
@@ -279,12 +276,11 @@ namespace garrazo
         /// </summary>
         public static bool WriteScreen(string sLogEntry)
         {
-            bool functionReturnValue = false;
             My.MyProject.Forms.Form1.RichTextBox1.Text = DateAndTime.Now + ": " + sLogEntry + "\r\n" + My.MyProject.Forms.Form1.RichTextBox1.Text;
             My.MyProject.Forms.Form1.Text = "Fenvomex VSS: " + sLogEntry;
             My.MyProject.Forms.Form1.RichTextBox1.Refresh();
             My.MyProject.Forms.Form1.Refresh();
-            return functionReturnValue;
+            return false;
         }
 
         private void Form1_MouseHover(object sender, System.EventArgs e)

@@ -446,7 +446,6 @@ namespace garrazo
                     // \DEVICE and the trailing backslash are removed.
                     sReturn = ADDBS(oProperties.SnapshotDeviceObject) + sSource_Dir.Substring(3);
                     sReturn = sReturn.Trim();
-                    nSlashPosit = 0;
                     // The cut happens only when \DEVICE is found past index 0. A path that already
                     // starts with it is kept whole.
                     if (sReturn.ToUpper().IndexOf("\\DEVICE") > 0)
@@ -475,7 +474,6 @@ namespace garrazo
             [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
             public bool DeleteShadowVolume()
             {
-                bool functionReturnValue = false;
                 oVSS = null;
                 try
                 {
@@ -554,7 +552,7 @@ namespace garrazo
                     oVSS?.Dispose();
                 }
                 Environment.Exit(0);
-                return functionReturnValue;
+                return false;
             }
 
             /// <summary>
@@ -563,10 +561,9 @@ namespace garrazo
             /// </summary>
             public int CopyProgressRoutine(long totalFileSize, long totalBytesTransferred, long streamSize, long streamBytesTransferred, int dwStreamNumber, int dwCallbackReason, int hSourceFile, int hDestinationFile, int lpData)
             {
-                int functionReturnValue = 0;
                 nPubTotalBytesTransferred = totalBytesTransferred;
                 nPubTotalFileSize = totalFileSize;
-                return functionReturnValue;
+                return 0;
             }
             public bool WriteLog(string sLogEntry)
             {
@@ -587,7 +584,6 @@ namespace garrazo
                         // range throws, and the call then reports false.
                         if (oFI.Length > (1024 * 64))
                         {
-                            oFI = null;
                             lData = System.IO.File.ReadAllText(ADDBS(sLogPath) + "fenvomexvsslog.txt");
                             lData = lData.Substring(1024 * 56, 8191);
                             System.IO.File.Delete(ADDBS(sLogPath) + "fenvomexvsslog.txt");
@@ -598,8 +594,6 @@ namespace garrazo
                     {
                         functionReturnValue = false;
                     }
-                    oFI = null;
-                    lData = null;
                 }
 
                 try
@@ -624,9 +618,7 @@ namespace garrazo
             /// </summary>
             public string ADDBS(string cString)
             {
-                string functionReturnValue = "";
-
-                functionReturnValue = cString.Trim();
+                string functionReturnValue = cString.Trim();
                 if ((functionReturnValue.Length > 1)
                     & !functionReturnValue.EndsWith(@"\"))
                     functionReturnValue += @"\";
